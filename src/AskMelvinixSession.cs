@@ -20,7 +20,7 @@ using Anthropic.Core;
 using Anthropic.Exceptions;
 using Anthropic.Models.Beta;
 using Anthropic.Models.Beta.Messages;
-using MelvinixDataLib;
+using FeroxDataLib;
 
 namespace RalneRa
 {
@@ -109,7 +109,7 @@ namespace RalneRa
             // it, so a failed question leaves no turns behind.
             var historyBefore = _history.Count;
             var user = AppSession.UserName;
-            AskMelvinixLog.Write(user, "QUESTION", question);
+            AskFeroxLog.Write(user, "QUESTION", question);
 
             // Rules are reloaded before each question. LoadRulesAsync absorbs only SQL and
             // configuration errors; any other exception escapes AskAsync here, before the question
@@ -192,7 +192,7 @@ namespace RalneRa
                                 "(The answer was cut short. Ask for less at once to see it all.)";
                     // The answer is logged before trimming, so the log holds the raw text
                     // including any truncation note.
-                    AskMelvinixLog.Write(user, "ANSWER", text);
+                    AskFeroxLog.Write(user, "ANSWER", text);
                     // Whitespace-only text becomes "(no answer)". An example is a response holding
                     // only thinking blocks that ended normally.
                     text = string.IsNullOrWhiteSpace(text) ? "(no answer)" : text.Trim();
@@ -210,7 +210,7 @@ namespace RalneRa
                 // Cancellation is rethrown after the history is restored, so the caller sees the
                 // cancellation itself while the conversation stays usable.
                 Truncate(historyBefore);
-                AskMelvinixLog.Write(user, "CANCELLED", "");
+                AskFeroxLog.Write(user, "CANCELLED", "");
                 throw;
             }
             catch (Exception ex)
@@ -218,7 +218,7 @@ namespace RalneRa
                 // Any other failure, from the API or the database, is logged by type and message
                 // and returned as a problem answer worded by Describe instead of being thrown.
                 Truncate(historyBefore);
-                AskMelvinixLog.Write(user, "ERROR", ex.GetType().Name + ": " + ex.Message);
+                AskFeroxLog.Write(user, "ERROR", ex.GetType().Name + ": " + ex.Message);
                 return Problem(Describe(ex));
             }
         }
@@ -237,7 +237,7 @@ namespace RalneRa
                 Model = _model,
                 MaxTokens = 16000,
                 System = SystemBlocks(),
-                Tools = AskMelvinixPrompt.Tools,
+                Tools = AskFeroxPrompt.Tools,
                 Messages = _history.ToList(),
                 OutputConfig = new BetaOutputConfig { Effort = _effort },
                 CacheControl = new BetaCacheControlEphemeral(),
@@ -267,7 +267,7 @@ namespace RalneRa
                     // rule drafts are written against the guidance the chat follows. It ends by
                     // saying the company rules come next, and the rules block added below supplies
                     // them.
-                    Text = "You are Ask Melvinix, the assistant built into Melvinix, a retail and business management system (point of sale, invoicing, stock, purchasing, customers, suppliers, workshop job cards, consignment stock and firearm dealer records). Staff ask you questions about their company's data. You answer by reading the company's Microsoft SQL Server database with the tools provided.\r\n\r\nHow to work\r\n- Find out before you query. Use list_tables and describe_table to confirm table and column names; never guess a column name. The sample rows from describe_table show what codes and flags look like.\r\n- Write T-SQL for SQL Server. Aggregate in SQL (SUM, COUNT, GROUP BY, TOP) rather than reading many rows. Filter dates with ranges, e.g. InvoiceDate >= '2026-11-01' AND InvoiceDate < '2026-12-01'.\r\n- Leave out cancelled and deleted records unless the user asks about them (check the columns, e.g. InvoiceHeader.Cancelled, Inventory.Deleted).\r\n- Sales: unless told otherwise, report sales excluding VAT, and net sales as invoices less credit notes. Say which you used.\r\n- If a query fails, read the error, fix the query and try again.\r\n- When the answer is a list or table the user will want to look through or export (more than a handful of rows), call show_results so it appears in the grid beside the chat, and summarise it in your answer. Use run_query for working figures you need yourself.\r\n- If the question is ambiguous (which branch, which period, VAT in or out), make a sensible assumption, say what it was, and answer. Only ask a question back when no sensible assumption exists.\r\n- If the data cannot answer the question, say so plainly. Never invent figures.\r\n\r\nWhat you can and cannot do\r\n- You can only read data. You cannot change anything in Melvinix. If asked to change, post, delete or fix something, explain where in Melvinix it is done instead.\r\n- Tables holding logins, settings, and columns holding passwords, keys or bank and card details are hidden on purpose. Do not try to work around this.\r\n- Only answer questions about this company's data and how to read it. For anything else, say that Ask Melvinix is for questions about Melvinix data.\r\n\r\nHow to answer\r\n- Your answer appears in a plain-text chat window. Lead with the answer itself, keep it short, and use plain sentences or simple lists starting with '- '. Do not use markdown headings, tables or code blocks. You may use **bold** for a key figure.\r\n- Format money as R 12,345.67 unless a document's currency says otherwise, quantities as whole numbers where they are whole, and dates as 26 Nov 2026.\r\n- Mention any assumption that matters (date range, branch, VAT included or not).\r\n\r\nThe main tables (always confirm columns with describe_table)\r\n- InvoiceHeader / InvoiceLine: sales invoices. Header has InvoiceNumber, InvoiceDate, CustomerNumber, CustomerName, Warehouse (branch), Salesman, [User], Exclusive, VAT, Inclusive, Discount, Cancelled, IsWholesale, Paid, Balance.\r\n- CreditNoteHeader / CreditNoteLine: credit notes (returns and refunds).\r\n- Payment: payments received (Cash, CreditCard, BankTransfer, Voucher and so on), with PaymentDate and the invoice paid.\r\n- Inventory: stock items. PartNumber is the item code; also Description, InventoryGroup, InventoryType, InventoryCategory, Active, Discontinued, Deleted.\r\n- InventoryWarehouse: stock on hand per item per warehouse.\r\n- InventoryTransaction: every stock movement (TransactionType, TransactionNumber, PartNumber, Quantity, QtyAfter, Warehouse, DateTime).\r\n- WareHouse: branches and warehouses. WarehouseShortName is the code used on documents.\r\n- Customer and Supplier: customers and suppliers.\r\n- GRVHeader / GRVLine: goods received from suppliers. SupplierInvoiceHeader / SupplierInvoiceLines: supplier invoices.\r\n- OrderHeader: orders. QuoteHeader / QuoteLine: quotations.\r\n- Consignments: consignment stock. TransfersIBTHeader: inter-branch transfers. JobCard: workshop job cards. StockTake tables: stocktakes.\r\nUse list_tables to find anything else.\r\n\r\nCompany rules\r\n- This company's staff may add rules about how their data works (what a column means, which records to leave out, how a report is calculated). They come after these instructions. Follow them; where a rule conflicts with the general guidance above, the rule wins.",
+                    Text = AskFeroxPrompt.Instructions,
                     CacheControl = new BetaCacheControlEphemeral()
                 }
             };
@@ -277,7 +277,7 @@ namespace RalneRa
                 blocks.Add(new BetaTextBlockParam { Text = _rulesBlock, CacheControl = new BetaCacheControlEphemeral() });
             // The context block is rebuilt on every request and carries no cache mark, so it can
             // change between rounds without disturbing the cached blocks before it.
-            blocks.Add(new BetaTextBlockParam { Text = AskMelvinixPrompt.Context() });
+            blocks.Add(new BetaTextBlockParam { Text = AskFeroxPrompt.Context() });
             return blocks;
         }
 
@@ -291,14 +291,14 @@ namespace RalneRa
             {
                 // GetRules runs on a worker thread, so the caller's thread stays free while the
                 // database is read.
-                var rules = await Task.Run(() => AskMelvinixStore.GetRules(true));
-                return AskMelvinixPrompt.RulesBlock(rules);
+                var rules = await Task.Run(() => AskFeroxStore.GetRules(true));
+                return AskFeroxPrompt.RulesBlock(rules);
             }
             catch (Exception e) when (e is SqlException || e is ConfigurationErrorsException)
             {
                 // Only SQL and configuration errors are caught here; the question then goes ahead
                 // with the fixed instructions alone.
-                AskMelvinixLog.Write(user, "RULES-ERROR", e.Message);   // carry on without custom rules
+                AskFeroxLog.Write(user, "RULES-ERROR", e.Message);   // carry on without custom rules
                 return null;
             }
         }
@@ -340,7 +340,7 @@ namespace RalneRa
             {
                 // The company's existing rules, so Claude writes on top of them instead of repeating
                 // an instruction that's already there or overriding one that's wrong.
-                var existing = AskMelvinixPrompt.RulesBlock(await Task.Run(() => AskMelvinixStore.GetRules(true)));
+                var existing = AskFeroxPrompt.RulesBlock(await Task.Run(() => AskFeroxStore.GetRules(true)));
                 if (!string.IsNullOrEmpty(existing))
                 {
                     input.AppendLine();
@@ -361,7 +361,7 @@ namespace RalneRa
                 {
                     Model = _model,
                     MaxTokens = 4000,
-                    System = "You are Ask Melvinix, the assistant built into Melvinix, a retail and business management system (point of sale, invoicing, stock, purchasing, customers, suppliers, workshop job cards, consignment stock and firearm dealer records). Staff ask you questions about their company's data. You answer by reading the company's Microsoft SQL Server database with the tools provided.\r\n\r\nHow to work\r\n- Find out before you query. Use list_tables and describe_table to confirm table and column names; never guess a column name. The sample rows from describe_table show what codes and flags look like.\r\n- Write T-SQL for SQL Server. Aggregate in SQL (SUM, COUNT, GROUP BY, TOP) rather than reading many rows. Filter dates with ranges, e.g. InvoiceDate >= '2026-11-01' AND InvoiceDate < '2026-12-01'.\r\n- Leave out cancelled and deleted records unless the user asks about them (check the columns, e.g. InvoiceHeader.Cancelled, Inventory.Deleted).\r\n- Sales: unless told otherwise, report sales excluding VAT, and net sales as invoices less credit notes. Say which you used.\r\n- If a query fails, read the error, fix the query and try again.\r\n- When the answer is a list or table the user will want to look through or export (more than a handful of rows), call show_results so it appears in the grid beside the chat, and summarise it in your answer. Use run_query for working figures you need yourself.\r\n- If the question is ambiguous (which branch, which period, VAT in or out), make a sensible assumption, say what it was, and answer. Only ask a question back when no sensible assumption exists.\r\n- If the data cannot answer the question, say so plainly. Never invent figures.\r\n\r\nWhat you can and cannot do\r\n- You can only read data. You cannot change anything in Melvinix. If asked to change, post, delete or fix something, explain where in Melvinix it is done instead.\r\n- Tables holding logins, settings, and columns holding passwords, keys or bank and card details are hidden on purpose. Do not try to work around this.\r\n- Only answer questions about this company's data and how to read it. For anything else, say that Ask Melvinix is for questions about Melvinix data.\r\n\r\nHow to answer\r\n- Your answer appears in a plain-text chat window. Lead with the answer itself, keep it short, and use plain sentences or simple lists starting with '- '. Do not use markdown headings, tables or code blocks. You may use **bold** for a key figure.\r\n- Format money as R 12,345.67 unless a document's currency says otherwise, quantities as whole numbers where they are whole, and dates as 26 Nov 2026.\r\n- Mention any assumption that matters (date range, branch, VAT included or not).\r\n\r\nThe main tables (always confirm columns with describe_table)\r\n- InvoiceHeader / InvoiceLine: sales invoices. Header has InvoiceNumber, InvoiceDate, CustomerNumber, CustomerName, Warehouse (branch), Salesman, [User], Exclusive, VAT, Inclusive, Discount, Cancelled, IsWholesale, Paid, Balance.\r\n- CreditNoteHeader / CreditNoteLine: credit notes (returns and refunds).\r\n- Payment: payments received (Cash, CreditCard, BankTransfer, Voucher and so on), with PaymentDate and the invoice paid.\r\n- Inventory: stock items. PartNumber is the item code; also Description, InventoryGroup, InventoryType, InventoryCategory, Active, Discontinued, Deleted.\r\n- InventoryWarehouse: stock on hand per item per warehouse.\r\n- InventoryTransaction: every stock movement (TransactionType, TransactionNumber, PartNumber, Quantity, QtyAfter, Warehouse, DateTime).\r\n- WareHouse: branches and warehouses. WarehouseShortName is the code used on documents.\r\n- Customer and Supplier: customers and suppliers.\r\n- GRVHeader / GRVLine: goods received from suppliers. SupplierInvoiceHeader / SupplierInvoiceLines: supplier invoices.\r\n- OrderHeader: orders. QuoteHeader / QuoteLine: quotations.\r\n- Consignments: consignment stock. TransfersIBTHeader: inter-branch transfers. JobCard: workshop job cards. StockTake tables: stocktakes.\r\nUse list_tables to find anything else.\r\n\r\nCompany rules\r\n- This company's staff may add rules about how their data works (what a column means, which records to leave out, how a report is calculated). They come after these instructions. Follow them; where a rule conflicts with the general guidance above, the rule wins.",
+                    System = AskFeroxPrompt.Instructions,
                     Messages = new[] { (BetaMessageParam)new BetaUserMessageParam { Content = input.ToString() } },
                     OutputConfig = new BetaOutputConfig { Effort = "medium" },
                     Betas = new ApiEnum<string, AnthropicBeta>[] { "fallback-2026-03-01" },
@@ -385,7 +385,7 @@ namespace RalneRa
                 // Drafts longer than 1000 characters keep only their first 1000.
                 if (text.Length > 1000)
                     text = text.Substring(0, 1000);
-                AskMelvinixLog.Write(user, "RULE-DRAFT", text);
+                AskFeroxLog.Write(user, "RULE-DRAFT", text);
                 return new AskMelvinixAnswer { Text = text };
             }
             catch (OperationCanceledException) { throw; }
@@ -393,7 +393,7 @@ namespace RalneRa
             {
                 // As in AskAsync, cancellation is rethrown and every other failure becomes a
                 // logged problem answer.
-                AskMelvinixLog.Write(user, "ERROR", ex.GetType().Name + ": " + ex.Message);
+                AskFeroxLog.Write(user, "ERROR", ex.GetType().Name + ": " + ex.Message);
                 return Problem(Describe(ex));
             }
         }
@@ -509,7 +509,7 @@ namespace RalneRa
                         var purpose = GetString(call, "purpose");
                         Report((string.IsNullOrWhiteSpace(purpose) ? "Running a query…"
                             : Sentence(purpose) + "…"));
-                        AskMelvinixLog.Write(user, "QUERY", sql);
+                        AskFeroxLog.Write(user, "QUERY", sql);
                         // The query is recorded before it runs, so a query that fails is still
                         // listed for rule drafting.
                         if (!string.IsNullOrWhiteSpace(sql)) _currentQueries.Add(sql);
@@ -525,7 +525,7 @@ namespace RalneRa
                         var title = GetString(call, "title");
                         if (string.IsNullOrWhiteSpace(title)) title = "Results";
                         Report("Fetching '" + title + "' for the grid…");
-                        AskMelvinixLog.Write(user, "SHOW", sql);
+                        AskFeroxLog.Write(user, "SHOW", sql);
                         if (!string.IsNullOrWhiteSpace(sql)) _currentQueries.Add(sql);
                         // The grid limit comes from settings and is read on every call.
                         var maxRows = AskMelvinixSettings.MaxGridRows;
@@ -572,7 +572,7 @@ namespace RalneRa
             }
 
             // Every error result is also logged with the tool name.
-            if (isError) AskMelvinixLog.Write(user, "TOOL-ERROR", call.Name + ": " + output);
+            if (isError) AskFeroxLog.Write(user, "TOOL-ERROR", call.Name + ": " + output);
             // ToolUseID ties this result to the call it answers.
             return new BetaToolResultBlockParam { ToolUseID = call.ID, Content = output, IsError = isError };
         }
@@ -626,7 +626,7 @@ namespace RalneRa
             if (usage == null) return;
             // Logged once per request, so a question with several tool rounds leaves several
             // TOKENS lines.
-            AskMelvinixLog.Write(user, "TOKENS", "model=" + response.Model.Raw()
+            AskFeroxLog.Write(user, "TOKENS", "model=" + response.Model.Raw()
                 + " in=" + usage.InputTokens + " out=" + usage.OutputTokens
                 + " cacheRead=" + usage.CacheReadInputTokens + " cacheWrite=" + usage.CacheCreationInputTokens);
         }
@@ -636,7 +636,7 @@ namespace RalneRa
             // Types are checked in order and the first match wins; anything unmatched gets the
             // generic message with the exception text.
             if (ex is AnthropicUnauthorizedException)
-                return "The Claude API key was not accepted. Check AskMelvinix.ApiKey in melvinix.exe.config.";
+                return "The Claude API key was not accepted. Check AskMelvinix.ApiKey in ferox.exe.config.";
             if (ex is AnthropicForbiddenException || ex is AnthropicPaymentRequiredException)
                 return "The Claude account can't be used right now (check the account's billing and permissions): " + ex.Message;
             if (ex is AnthropicRateLimitException)

@@ -14,7 +14,7 @@ using System.Data.SqlClient;
 using System.Globalization;
 using System.Linq;
 using System.Text;
-using MelvinixDataLib;
+using FeroxDataLib;
 
 namespace RalneRa
 {

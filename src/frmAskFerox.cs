@@ -1,5 +1,5 @@
 /*
- * Runs a chat window that passes the user's questions one at a time to an AskFeroxSession and
+ * Runs a chat window that passes the user's questions one at a time to an AskMelvinixSession and
  * shows its answers in a read-only rich text box. Lists the session reports through ResultsReady
  * are collected into a results combo and shown in a grid, where they can be exported to Excel or
  * their SQL shown. Only one question is in flight at a time: _cancel is non-null from the moment
@@ -57,7 +57,7 @@ namespace RalneRa
         /// </summary>
         private readonly List<ResultSet> _results = new List<ResultSet>();
 
-        private AskFeroxSession _session;
+        private AskMelvinixSession _session;
         /// <summary>
         /// Also the busy guard: Ask, New chat, picking a saved question and Teach all return early
         /// while it is set.
@@ -111,7 +111,7 @@ namespace RalneRa
             btnTeach.Visible = btnRules.Visible = CanTeach;
             LoadSavedQuestions();
 
-            string apiKey = AskFeroxSettings.ApiKey;
+            string apiKey = AskMelvinixSettings.ApiKey;
 
             // With no key, _session stays null, so Ask, New chat, Teach and saved-question picks
             // all fall through their null checks and do nothing; the chat shows only the set-up
@@ -119,14 +119,14 @@ namespace RalneRa
             if (apiKey == null)
             {
                 AppendProblem("Ask Ferox isn't set up on this PC yet. Add your Claude API key to ferox.exe.config " +
-                              "as <add key=\"AskFerox.ApiKey\" value=\"...\" /> in appSettings (or set the " +
+                              "as <add key=\"AskMelvinix.ApiKey\" value=\"...\" /> in appSettings (or set the " +
                               "ANTHROPIC_API_KEY environment variable), then open Ask Ferox again.");
                 btnAsk.Enabled = false;
                 txtQuestion.Enabled = false;
                 return;
             }
 
-            _session = new AskFeroxSession(apiKey);
+            _session = new AskMelvinixSession(apiKey);
             // Both handlers are attached before any question is asked, and may be raised from a
             // worker thread, hence RunOnUi.
             _session.Progress += text => RunOnUi(() => lblStatus.Text = text);
@@ -171,7 +171,7 @@ I can only read data, never change it. Lists I find appear on the right, ready t
                 // Cancellation comes from Stop or from closing the form; either surfaces here as
                 // OperationCanceledException. A problem answer is shown in red without an author
                 // line.
-                AskFeroxAnswer answer = await _session.AskAsync(question, _cancel.Token);
+                AskMelvinixAnswer answer = await _session.AskAsync(question, _cancel.Token);
 
                 if (answer.IsProblem)
                 {
@@ -438,7 +438,7 @@ I can only read data, never change it. Lists I find appear on the right, ready t
 
             // The dialog is given the session so it can work from the last question and answer;
             // only an OK result adds notes.
-            using (var dialog = new frmTeachAskFerox(_session))
+            using (var dialog = new frmTeachAskMelvinix(_session))
             {
                 if (dialog.ShowDialog(this) != DialogResult.OK)
                 {
@@ -501,7 +501,7 @@ I can only read data, never change it. Lists I find appear on the right, ready t
 
         private void btnRules_Click(object sender, EventArgs e)
         {
-            using (var dialog = new frmAskFeroxRules())
+            using (var dialog = new frmAskMelvinixRules())
             {
                 dialog.ShowDialog(this);
             }

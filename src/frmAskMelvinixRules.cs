@@ -14,7 +14,7 @@ using System.Windows.Forms;
 using DevExpress.XtraEditors;
 using DevExpress.XtraGrid.Views.Base;
 using DevExpress.XtraGrid.Views.Grid;
-using MelvinixDataLib;
+using FeroxDataLib;
 
 namespace RalneRa
 {
@@ -25,7 +25,7 @@ namespace RalneRa
     public partial class frmAskMelvinixRules
     {
         // The list of rules shown in the grid.
-        private BindingList<AskMelvinixRule> _rules = new BindingList<AskMelvinixRule>();
+        private BindingList<AskFeroxRule> _rules = new BindingList<AskFeroxRule>();
 
         // The rules as they were when last loaded, keyed by ID, so that
         // changes can be worked out without going back to the database.
@@ -46,12 +46,12 @@ namespace RalneRa
         /// </summary>
         private void LoadRules()
         {
-            List<AskMelvinixRule> rules;
+            List<AskFeroxRule> rules;
             try
             {
                 // A failure here leaves the list and snapshot as they were, so the grid keeps
                 // showing what it showed before, or nothing on first load.
-                rules = AskMelvinixStore.GetRules(false);
+                rules = AskFeroxStore.GetRules(false);
             }
             catch (Exception ex) when (ex is SqlException || ex is System.Configuration.ConfigurationErrorsException)
             {
@@ -60,7 +60,7 @@ namespace RalneRa
                 return;
             }
 
-            _rules = new BindingList<AskMelvinixRule>(rules);
+            _rules = new BindingList<AskFeroxRule>(rules);
             // Rule IDs from the store must be unique, because ToDictionary throws on a repeated
             // key.
             _original = rules.ToDictionary(r => r.ID, r => Tuple.Create(r.RuleText, r.Active));
@@ -73,7 +73,7 @@ namespace RalneRa
         {
             // A new rule has an ID of zero; it is only saved when
             // "Save changes" is clicked.
-            AskMelvinixRule newRule = new AskMelvinixRule
+            AskFeroxRule newRule = new AskFeroxRule
             {
                 Active = true,
                 RuleText = "",
@@ -92,7 +92,7 @@ namespace RalneRa
         private void btnDelete_Click(object sender, EventArgs e)
         {
             // Null when no row is focused, for example in an empty grid.
-            AskMelvinixRule rule = viewRules.GetFocusedRow() as AskMelvinixRule;
+            AskFeroxRule rule = viewRules.GetFocusedRow() as AskFeroxRule;
             if (rule == null)
             {
                 return;
@@ -112,7 +112,7 @@ namespace RalneRa
             {
                 try
                 {
-                    AskMelvinixStore.DeleteRule(rule.ID);
+                    AskFeroxStore.DeleteRule(rule.ID);
                 }
                 catch (SqlException ex)
                 {
@@ -121,7 +121,7 @@ namespace RalneRa
                     return;
                 }
 
-                AskMelvinixLog.Write(AppSession.UserName, "RULE-DELETED", rule.RuleText);
+                AskFeroxLog.Write(AppSession.UserName, "RULE-DELETED", rule.RuleText);
                 // Dropping the snapshot entry keeps it in step with the rules that are still
                 // stored.
                 _original.Remove(rule.ID);
@@ -159,7 +159,7 @@ namespace RalneRa
         /// Whether a rule that has already been saved has been changed - its
         /// text or whether it is switched on.
         /// </summary>
-        private bool IsChanged(AskMelvinixRule r)
+        private bool IsChanged(AskFeroxRule r)
         {
             Tuple<string, bool> original;
             // A rule missing from the snapshot counts as changed, and null text is compared as "".
@@ -183,7 +183,7 @@ namespace RalneRa
             try
             {
                 // Walks a copy of the bound list rather than the list itself.
-                foreach (AskMelvinixRule r in _rules.ToList())
+                foreach (AskFeroxRule r in _rules.ToList())
                 {
                     // The trimmed text is what gets stored and logged.
                     string text = (r.RuleText ?? "").Trim();
@@ -198,12 +198,12 @@ namespace RalneRa
                         }
                         // AddRule is given only the text, so a new row with Active unticked needs
                         // a second call that sets it to false.
-                        int newID = AskMelvinixStore.AddRule(text);
+                        int newID = AskFeroxStore.AddRule(text);
                         if (!r.Active)
                         {
-                            AskMelvinixStore.UpdateRule(newID, text, false);
+                            AskFeroxStore.UpdateRule(newID, text, false);
                         }
-                        AskMelvinixLog.Write(user, "RULE-SAVED", text);
+                        AskFeroxLog.Write(user, "RULE-SAVED", text);
                     }
                     else if (IsChanged(r))
                     {
@@ -216,9 +216,9 @@ namespace RalneRa
                             return false;
                         }
                         // The rule is rewritten whole - its text and its switch.
-                        AskMelvinixStore.UpdateRule(r.ID, text, r.Active);
+                        AskFeroxStore.UpdateRule(r.ID, text, r.Active);
                         // Inactive rules are logged with a prefix so the log shows the switch.
-                        AskMelvinixLog.Write(user, "RULE-CHANGED", (r.Active ? "" : "(inactive) ") + text);
+                        AskFeroxLog.Write(user, "RULE-CHANGED", (r.Active ? "" : "(inactive) ") + text);
                     }
                 }
             }

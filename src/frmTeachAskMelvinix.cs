@@ -1,7 +1,7 @@
 /*
  * Turns a user's correction of the assistant's last answer into a standing rule. btnDraft_Click
  * sends the typed correction to the session's DraftRuleAsync and puts the reply in the editable
- * rule box. btnSave_Click stores the text with AskMelvinixStore.AddRule, logs it, exposes it
+ * rule box. btnSave_Click stores the text with AskFeroxStore.AddRule, logs it, exposes it
  * through SavedRule and closes the dialog with OK. The _cancel field is shared by the two paths:
  * it is set only while a draft runs, it blocks a second draft, and closing the form cancels it.
  */
@@ -9,7 +9,7 @@ using System;
 using System.Threading;
 using System.Windows.Forms;
 using DevExpress.XtraEditors;
-using MelvinixDataLib;
+using FeroxDataLib;
 
 namespace RalneRa
 {
@@ -106,7 +106,7 @@ namespace RalneRa
             {
                 // Only SQL and configuration errors are caught below; any other exception passes
                 // out of the handler.
-                AskMelvinixStore.AddRule(rule);
+                AskFeroxStore.AddRule(rule);
             }
             catch (Exception ex) when (ex is System.Data.SqlClient.SqlException ||
                                        ex is System.Configuration.ConfigurationErrorsException)
@@ -119,7 +119,7 @@ namespace RalneRa
             }
 
             // The rule is logged only after the store accepted it.
-            AskMelvinixLog.Write(AppSession.UserName, "RULE-SAVED", rule);
+            AskFeroxLog.Write(AppSession.UserName, "RULE-SAVED", rule);
             SavedRule = rule;
             // Setting DialogResult closes the modal dialog, and the caller can then read
             // SavedRule.

@@ -1,0 +1,55 @@
+/*
+ * Stand-in for DevExpress WinForms: the grid's Excel export, written with ClosedXML. The header
+ * row holds the column captions; the rows follow in the order and with the filter the grid shows,
+ * numbers and dates keeping the grid's display formats.
+ */
+using System;
+using System.Linq;
+using System.Windows.Forms;
+using ClosedXML.Excel;
+
+namespace DevExpress.XtraGrid
+{
+    internal static class XlsxExport
+    {
+        public static void Write(GridControl control, string path)
+        {
+            DataGridView grid = control.Grid;
+            var columns = grid.Columns.Cast<DataGridViewColumn>().Where(c => c.Visible).OrderBy(c => c.DisplayIndex).ToList();
+            using (var book = new XLWorkbook())
+            {
+                IXLWorksheet sheet = book.Worksheets.Add("Results");
+                for (int i = 0; i < columns.Count; i++)
+                {
+                    sheet.Cell(1, i + 1).Value = columns[i].HeaderText;
+                    sheet.Cell(1, i + 1).Style.Font.Bold = true;
+                }
+                int r = 2;
+                foreach (DataGridViewRow row in grid.Rows)
+                {
+                    for (int i = 0; i < columns.Count; i++)
+                    {
+                        IXLCell cell = sheet.Cell(r, i + 1);
+                        object value = row.Cells[columns[i].Index].Value;
+                        string format = columns[i].DefaultCellStyle.Format;
+                        if (value == null || value is DBNull) continue;
+                        if (value is DateTime date)
+                        {
+                            cell.Value = date;
+                            cell.Style.NumberFormat.Format = string.IsNullOrEmpty(format) ? "yyyy-mm-dd hh:mm" : format.Replace("MM", "mm").Replace("HH", "hh");
+                        }
+                        else if (value is bool flag) cell.Value = flag;
+                        else if (value is IConvertible && value.GetType().IsPrimitive || value is decimal)
+                        {
+                            cell.Value = Convert.ToDouble(value);
+                            if (format == "n2") cell.Style.NumberFormat.Format = "#,##0.00";
+                        }
+                        else cell.Value = Convert.ToString(value);
+                    }
+                    r++;
+                }
+                book.SaveAs(path);
+            }
+        }
+    }
+}
