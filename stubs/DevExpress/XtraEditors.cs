@@ -148,7 +148,7 @@ namespace DevExpress.XtraEditors
 
         public SimpleButton() { Appearance = new AppearanceObject(() => this); }
 
-        public new AppearanceObject Appearance { get; }
+        public AppearanceObject Appearance { get; }
 
         /// <summary>Shown on hover.</summary>
         public string ToolTip

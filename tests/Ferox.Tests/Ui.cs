@@ -1,0 +1,74 @@
+using System;
+using System.Reflection;
+using System.Runtime.ExceptionServices;
+using System.Threading;
+using System.Windows.Forms;
+
+namespace Ferox.Tests
+{
+    /// <summary>Runs a test's windows on a UI thread of its own and reaches their controls and handlers.</summary>
+    internal static class Ui
+    {
+        public static void Run(Action body)
+        {
+            Exception error = null;
+            var thread = new Thread(() =>
+            {
+                SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+                try { body(); }
+                catch (Exception e) { error = e; }
+                finally
+                {
+                    foreach (Form form in new System.Collections.ArrayList(Application.OpenForms)) ((Form)form).Dispose();
+                }
+            });
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+            thread.Join();
+            if (error != null) ExceptionDispatchInfo.Capture(error).Throw();
+        }
+
+        /// <summary>Pumps the window messages until the condition holds.</summary>
+        public static void WaitFor(Func<bool> condition, int seconds = 30)
+        {
+            DateTime until = DateTime.Now.AddSeconds(seconds);
+            while (!condition())
+            {
+                if (DateTime.Now > until) throw new TimeoutException("The window did not get there in time.");
+                Application.DoEvents();
+                Thread.Sleep(10);
+            }
+        }
+
+        public static T Get<T>(object owner, string field)
+        {
+            return (T)owner.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+        }
+
+        public static void Set(object owner, string field, object value)
+        {
+            owner.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(owner, value);
+        }
+
+        public static void Click(object form, string button)
+        {
+            Get<Button>(form, button).PerformClick();
+            Application.DoEvents();
+        }
+
+        /// <summary>Closes every message box that opens while the action runs, so the action does not wait for a click.</summary>
+        public static void DismissingMessageBoxes(Action action)
+        {
+            using (var timer = new System.Windows.Forms.Timer { Interval = 200 })
+            {
+                timer.Tick += (s, e) =>
+                {
+                    foreach (Form form in new System.Collections.ArrayList(Application.OpenForms))
+                        if (form.GetType().Name == "MessageBoxForm") form.Close();
+                };
+                timer.Start();
+                action();
+            }
+        }
+    }
+}
