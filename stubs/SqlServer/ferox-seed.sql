@@ -8,11 +8,11 @@ INSERT INTO Users VALUES ('anna', 'Anna Botha', 'secret1'), ('piet', 'Piet Nel',
 CREATE TABLE WareHouse (WarehouseShortName nvarchar(10) NOT NULL, WarehouseName nvarchar(50));
 INSERT INTO WareHouse VALUES ('JHB', 'Johannesburg'), ('CPT', 'Cape Town'), ('DBN', 'Durban');
 
-CREATE TABLE Customer (CustomerNumber nvarchar(20) NOT NULL, CustomerName nvarchar(100), Telephone nvarchar(20), Email nvarchar(100));
+CREATE TABLE Customer (CustomerNumber nvarchar(20) NOT NULL, CustomerName nvarchar(100), Telephone nvarchar(20), Email nvarchar(100), WebPassword nvarchar(50));
 INSERT INTO Customer VALUES
-  ('C001', 'Van Wyk Hunting', '011 555 0101', 'info@vanwyk.example'),
-  ('C002', 'Mokoena Outfitters', '021 555 0202', 'sales@mokoena.example'),
-  ('C003', 'Cash Sale', NULL, NULL);
+  ('C001', 'Van Wyk Hunting', '011 555 0101', 'info@vanwyk.example', 'vw2026'),
+  ('C002', 'Mokoena Outfitters', '021 555 0202', 'sales@mokoena.example', 'mk2026'),
+  ('C003', 'Cash Sale', NULL, NULL, NULL);
 
 CREATE TABLE Inventory (PartNumber nvarchar(30) NOT NULL, Description nvarchar(100), InventoryGroup nvarchar(20),
   InventoryType nvarchar(20), InventoryCategory nvarchar(20), Active bit, Discontinued bit, Deleted bit);

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Threading;
@@ -56,19 +58,28 @@ namespace Ferox.Tests
             Application.DoEvents();
         }
 
-        /// <summary>Closes every message box that opens while the action runs, so the action does not wait for a click.</summary>
-        public static void DismissingMessageBoxes(Action action)
+        /// <summary>
+        /// Runs the action and answers each message box it opens with the button named, as a user
+        /// would, so the action does not wait; returns the texts of the boxes.
+        /// </summary>
+        public static List<string> Answering(string button, Action action)
         {
-            using (var timer = new System.Windows.Forms.Timer { Interval = 200 })
+            var texts = new List<string>();
+            using (var timer = new System.Windows.Forms.Timer { Interval = 100 })
             {
                 timer.Tick += (s, e) =>
                 {
-                    foreach (Form form in new System.Collections.ArrayList(Application.OpenForms))
-                        if (form.GetType().Name == "MessageBoxForm") form.Close();
+                    foreach (Form box in new System.Collections.ArrayList(Application.OpenForms))
+                    {
+                        if (box.GetType().Name != "MessageBoxForm" || !box.Visible) continue;
+                        texts.Add(Get<string>(box, "msgbox_text"));
+                        Get<Button[]>(box, "buttons").First(b => b != null && b.Text.Replace("&", "") == button).PerformClick();
+                    }
                 };
                 timer.Start();
                 action();
             }
+            return texts;
         }
     }
 }
