@@ -1,0 +1,69 @@
+using System.ComponentModel;
+using System.Linq;
+using System.Windows.Forms;
+using DevExpress.XtraGrid;
+using FeroxDataLib;
+using RalneRa;
+using Xunit;
+
+namespace Ferox.Tests
+{
+    /// <summary>J13: the Rules window lists, adds, edits, switches off and deletes rules.</summary>
+    public class RulesWindowTests
+    {
+        private static void Type(DataGridView grid, int row, string column, string text)
+        {
+            grid.CurrentCell = grid.Rows[row].Cells[column];
+            grid.BeginEdit(true);
+            grid.EditingControl.Text = text;
+            grid.EndEdit();
+        }
+
+        [Fact]
+        public void RulesAreMaintainedFromTheGrid()
+        {
+            AppSession.UserName = "tester";
+            int existing = AskFeroxStore.AddRule("Branch means Warehouse.");
+            Ui.Run(() =>
+            {
+                var form = new frmAskMelvinixRules();
+                form.Show();
+                Application.DoEvents();
+                DataGridView grid = Ui.Get<GridControl>(form, "gridRules").Controls.OfType<DataGridView>().Single();
+                BindingList<AskFeroxRule> rules() => Ui.Get<BindingList<AskFeroxRule>>(form, "_rules");
+                int row = rules().IndexOf(rules().Single(r => r.ID == existing));
+                Assert.Equal("Branch means Warehouse.", grid.Rows[row].Cells["RuleText"].Value);
+
+                Type(grid, row, "RuleText", "Branch means the Warehouse column.");
+                grid.Rows[row].Cells["Active"].Value = false;
+                Ui.Click(form, "btnAdd");
+                grid.EditingControl.Text = "Quantities are whole numbers.";
+                Ui.Click(form, "btnSave");
+
+                AskFeroxRule edited = AskFeroxStore.GetRules(false).Single(r => r.ID == existing);
+                Assert.Equal("Branch means the Warehouse column.", edited.RuleText);
+                Assert.False(edited.Active);
+                AskFeroxRule added = AskFeroxStore.GetRules(true).Single(r => r.RuleText == "Quantities are whole numbers.");
+                Assert.Contains(rules(), r => r.ID == added.ID);
+
+                row = rules().IndexOf(rules().Single(r => r.ID == existing));
+                Type(grid, row, "RuleText", "  ");
+                Assert.Equal(new[] { "A rule can't be empty. Delete it instead, or untick Active." },
+                    Ui.Answering("OK", () => Ui.Click(form, "btnSave")));
+                Assert.Equal("Branch means the Warehouse column.", AskFeroxStore.GetRules(false).Single(r => r.ID == existing).RuleText);
+
+                Assert.Equal(new[] { "Save your changes to the rules?" }, Ui.Answering("Cancel", () => form.Close()));
+                Assert.True(form.Visible);
+
+                grid.CurrentCell = grid.Rows[rules().IndexOf(rules().Single(r => r.ID == added.ID))].Cells["RuleText"];
+                Ui.Answering("Yes", () => Ui.Click(form, "btnDelete"));
+                Assert.DoesNotContain(AskFeroxStore.GetRules(false), r => r.ID == added.ID);
+
+                Ui.Answering("No", () => form.Close());
+                Assert.False(form.Visible);
+                Assert.Equal("Branch means the Warehouse column.", AskFeroxStore.GetRules(false).Single(r => r.ID == existing).RuleText);
+            });
+            AskFeroxStore.DeleteRule(existing);
+        }
+    }
+}
