@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -8,25 +9,43 @@ using System.Windows.Forms;
 
 namespace Ferox.Tests
 {
-    /// <summary>Runs a test's windows on a UI thread of its own and reaches their controls and handlers.</summary>
+    /// <summary>
+    /// Runs the tests' windows on one UI thread that lives as long as the tests (Mono's
+    /// WindowsFormsSynchronizationContext posts to the thread that first made one), and reaches
+    /// their controls and handlers.
+    /// </summary>
     internal static class Ui
     {
-        public static void Run(Action body)
+        private static readonly BlockingCollection<Action> Work = new BlockingCollection<Action>();
+
+        static Ui()
         {
-            Exception error = null;
             var thread = new Thread(() =>
             {
                 SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
-                try { body(); }
-                catch (Exception e) { error = e; }
-                finally
-                {
-                    foreach (Form form in new System.Collections.ArrayList(Application.OpenForms)) ((Form)form).Dispose();
-                }
-            });
+                foreach (Action action in Work.GetConsumingEnumerable()) action();
+            }) { IsBackground = true };
             thread.SetApartmentState(ApartmentState.STA);
             thread.Start();
-            thread.Join();
+        }
+
+        public static void Run(Action body)
+        {
+            Exception error = null;
+            using (var done = new ManualResetEventSlim())
+            {
+                Work.Add(() =>
+                {
+                    try { body(); }
+                    catch (Exception e) { error = e; }
+                    finally
+                    {
+                        foreach (Form form in new System.Collections.ArrayList(Application.OpenForms)) form.Dispose();
+                        done.Set();
+                    }
+                });
+                done.Wait();
+            }
             if (error != null) ExceptionDispatchInfo.Capture(error).Throw();
         }
 
