@@ -9,6 +9,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using DevExpress.XtraPrinting;
 
@@ -50,7 +51,10 @@ namespace DevExpress.XtraReports.UI
                 _rtf = value;
                 using (var box = new RichTextBox())
                 {
-                    box.Rtf = value;
+                    // Mono's RichTextBox writes a character past U+00FF as \'XXXX (four hex digits),
+                    // which RTF reads as one byte and two letters; read it as the character it was.
+                    box.Rtf = Regex.Replace(value ?? "", @"\\'([1-9A-F][0-9A-F]{3})",
+                        m => "\\u" + Convert.ToInt32(m.Groups[1].Value, 16) + "?");
                     base.Text = box.Text;
                 }
             }

@@ -70,12 +70,12 @@ namespace Ferox.Tests
         public void TheReportHoldsTheHeadingOverTheChatText()
         {
             string rtf;
-            using (var box = new RichTextBox { Text = "You\ndescribe WareHouse\n\nAsk Ferox\nThree warehouses." }) rtf = box.Rtf;
+            using (var box = new RichTextBox { Text = "You\ndescribe WareHouse\n\nAsk Ferox\n• Three warehouses › JHB." }) rtf = box.Rtf;
             using (var report = new rptAskFeroxChat("Ralne Outdoor (Pty) Ltd  ·  Asked by tester  ·  15 Dec 2026 10:00", rtf))
             {
                 var controls = report.Bands.SelectMany(b => b.Controls).ToList();
                 Assert.Equal("Ralne Outdoor (Pty) Ltd  ·  Asked by tester  ·  15 Dec 2026 10:00", controls.OfType<XRLabel>().Single().Text);
-                Assert.Equal("You\ndescribe WareHouse\n\nAsk Ferox\nThree warehouses.", controls.OfType<XRRichText>().Single().Text.TrimEnd());
+                Assert.Equal("You\ndescribe WareHouse\n\nAsk Ferox\n• Three warehouses › JHB.", controls.OfType<XRRichText>().Single().Text.TrimEnd());
                 Assert.IsType<ReportHeaderBand>(report.Bands[0]);
                 Assert.NotEmpty(new ReportPrintTool(report, false).RenderPages());
             }
