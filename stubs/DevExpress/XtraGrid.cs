@@ -238,6 +238,7 @@ namespace DevExpress.XtraGrid.Views.Grid
                 shown.DataPropertyName = column.FieldName;
                 shown.HeaderText = column.Caption ?? column.FieldName;
                 shown.Width = column.Width;
+                shown.FillWeight = column.Width;
                 shown.ReadOnly = !OptionsBehavior.Editable || !column.OptionsColumn.AllowEdit;
                 shown.SortMode = DataGridViewColumnSortMode.Automatic;
                 shown.DefaultCellStyle.Format = column.DisplayFormat.FormatString;

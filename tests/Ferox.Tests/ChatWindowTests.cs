@@ -3,7 +3,6 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Threading;
 using System.Windows.Forms;
 using DevExpress.XtraGrid;
 using FeroxDataLib;
@@ -16,22 +15,6 @@ namespace Ferox.Tests
     public class ChatWindowTests
     {
         public ChatWindowTests() { AppSession.UserName = "tester"; }
-
-        private static frmAskFerox Open(bool canTeach)
-        {
-            frmAskFerox.ShowAskFerox(true, canTeach);
-            Application.DoEvents();
-            return Application.OpenForms.OfType<frmAskFerox>().Single();
-        }
-
-        private static bool Busy(frmAskFerox window) { return Ui.Get<CancellationTokenSource>(window, "_cancel") != null; }
-
-        private static void Ask(frmAskFerox window, string question)
-        {
-            Ui.Get<TextBox>(window, "txtQuestion").Text = question;
-            Ui.Click(window, "btnAsk");
-            Ui.WaitFor(() => !Busy(window));
-        }
 
         private static string Chat(frmAskFerox window) { return Ui.Get<RichTextBox>(window, "rtbChat").Text; }
 
@@ -47,14 +30,14 @@ namespace Ferox.Tests
         {
             Ui.Run(() =>
             {
-                frmAskFerox window = Open(false);
+                frmAskFerox window = Ui.Open(false);
                 var box = Ui.Get<TextBox>(window, "txtQuestion");
                 box.Text = "describe Inventory";
                 typeof(frmAskFerox).GetMethod("txtQuestion_KeyDown", BindingFlags.NonPublic | BindingFlags.Instance)
                     .Invoke(window, new object[] { box, new KeyEventArgs(Keys.Return) });
                 Assert.True(Ui.Get<Button>(window, "btnStop").Visible);
                 Assert.NotEqual("", Ui.Get<Label>(window, "lblStatus").Text);
-                Ui.WaitFor(() => !Busy(window));
+                Ui.WaitFor(() => !Ui.Busy(window));
 
                 string chat = Chat(window);
                 Assert.Contains("You\ndescribe Inventory\n", chat);
@@ -79,8 +62,8 @@ namespace Ferox.Tests
             {
                 Ui.Run(() =>
                 {
-                    frmAskFerox window = Open(false);
-                    Ask(window, "describe Inventory");
+                    frmAskFerox window = Ui.Open(false);
+                    Ui.Ask(window, "describe Inventory");
                     RichTextBox rtb = Ui.Get<RichTextBox>(window, "rtbChat");
                     int at = Chat(window).IndexOf("The Claude API key was not accepted.");
                     Assert.True(at > 0);
@@ -99,16 +82,16 @@ namespace Ferox.Tests
         {
             Ui.Run(() =>
             {
-                frmAskFerox window = Open(false);
+                frmAskFerox window = Ui.Open(false);
                 Ui.Get<TextBox>(window, "txtQuestion").Text = "describe Customer";
                 Ui.Get<Button>(window, "btnAsk").PerformClick();
                 Ui.Get<Button>(window, "btnStop").PerformClick();
-                Ui.WaitFor(() => !Busy(window));
+                Ui.WaitFor(() => !Ui.Busy(window));
                 Assert.Contains("Stopped. The question has been forgotten", Chat(window));
                 Assert.False(Ui.Get<AskMelvinixSession>(window, "_session").HasHistory);
                 Assert.True(Ui.Get<Button>(window, "btnAsk").Visible);
 
-                Ask(window, "describe Customer");
+                Ui.Ask(window, "describe Customer");
                 Assert.Contains("describe_table says:", Chat(window));
             });
         }
@@ -118,8 +101,8 @@ namespace Ferox.Tests
         {
             Ui.Run(() =>
             {
-                frmAskFerox window = Open(false);
-                Ask(window, "Show the stock: SELECT PartNumber FROM Inventory");
+                frmAskFerox window = Ui.Open(false);
+                Ui.Ask(window, "Show the stock: SELECT PartNumber FROM Inventory");
                 Ui.Click(window, "btnNewChat");
                 Assert.Empty(Ui.Get<ComboBox>(window, "cboResults").Items);
                 Assert.Equal(0, Grid(window).Rows.Count);
@@ -135,9 +118,9 @@ namespace Ferox.Tests
         {
             Ui.Run(() =>
             {
-                frmAskFerox window = Open(false);
-                Ask(window, "Show the invoices: SELECT InvoiceNumber, InvoiceDate, Exclusive FROM InvoiceHeader ORDER BY InvoiceNumber");
-                Ask(window, "List the warehouses: SELECT WarehouseShortName FROM WareHouse");
+                frmAskFerox window = Ui.Open(false);
+                Ui.Ask(window, "Show the invoices: SELECT InvoiceNumber, InvoiceDate, Exclusive FROM InvoiceHeader ORDER BY InvoiceNumber");
+                Ui.Ask(window, "List the warehouses: SELECT WarehouseShortName FROM WareHouse");
                 var results = Ui.Get<ComboBox>(window, "cboResults");
                 Assert.Equal(new object[] { "Show the invoices (5 rows)", "List the warehouses (3 rows)" }, results.Items.Cast<object>());
                 Assert.Contains("› 'Show the invoices' is shown in the grid on the right.", Chat(window));
@@ -162,8 +145,8 @@ namespace Ferox.Tests
         {
             Ui.Run(() =>
             {
-                frmAskFerox window = Open(false);
-                Ask(window, "List the customers: SELECT * FROM Customer");
+                frmAskFerox window = Ui.Open(false);
+                Ui.Ask(window, "List the customers: SELECT * FROM Customer");
                 var shown = Ui.Answering("OK", () => Ui.Click(window, "btnShowSql"));
                 Assert.Equal("SELECT * FROM Customer" + Environment.NewLine + Environment.NewLine
                     + "Hidden columns (passwords, keys or bank/card details): WebPassword", Assert.Single(shown));
@@ -176,8 +159,8 @@ namespace Ferox.Tests
             string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xlsx");
             Ui.Run(() =>
             {
-                frmAskFerox window = Open(false);
-                Ask(window, "Show the invoices: SELECT InvoiceNumber, InvoiceDate, Exclusive FROM InvoiceHeader ORDER BY InvoiceNumber");
+                frmAskFerox window = Ui.Open(false);
+                Ui.Ask(window, "Show the invoices: SELECT InvoiceNumber, InvoiceDate, Exclusive FROM InvoiceHeader ORDER BY InvoiceNumber");
                 Ui.Get<GridControl>(window, "gridResults").ExportToXlsx(file);
             });
             using (var book = new ClosedXML.Excel.XLWorkbook(file))
@@ -200,7 +183,7 @@ namespace Ferox.Tests
         {
             Ui.Run(() =>
             {
-                frmAskFerox window = Open(false);
+                frmAskFerox window = Ui.Open(false);
                 var saved = Ui.Get<ComboBox>(window, "cboSaved");
                 Assert.Equal(new[] { "Type the question in the box (or ask it first), then click Save question." },
                     Ui.Answering("OK", () => Ui.Click(window, "btnSaveQuestion")));
@@ -211,7 +194,7 @@ namespace Ferox.Tests
                 Assert.Single(saved.Items.Cast<AskFeroxSavedQuestion>(), q => q.Question == "Which items are discontinued?");
                 Assert.Contains("› Saved \"Which items are discontinued?\". Everyone can pick it from Saved questions.", Chat(window));
 
-                Ask(window, "describe WareHouse");
+                Ui.Ask(window, "describe WareHouse");
                 Ui.Click(window, "btnSaveQuestion");
                 Assert.Contains(saved.Items.Cast<AskFeroxSavedQuestion>(), q => q.Question == "describe WareHouse");
             });
@@ -221,7 +204,7 @@ namespace Ferox.Tests
         {
             var saved = Ui.Get<ComboBox>(window, "cboSaved");
             saved.SelectedItem = saved.Items.Cast<AskFeroxSavedQuestion>().Single(q => q.Question == question);
-            Ui.WaitFor(() => !Busy(window));
+            Ui.WaitFor(() => !Ui.Busy(window));
         }
 
         [Fact]
@@ -230,7 +213,7 @@ namespace Ferox.Tests
             AskFeroxStore.SaveQuestion("describe InvoiceLine");
             Ui.Run(() =>
             {
-                frmAskFerox window = Open(false);
+                frmAskFerox window = Ui.Open(false);
                 Pick(window, "describe InvoiceLine");
                 Assert.Contains("You\ndescribe InvoiceLine\n", Chat(window));
                 Assert.Contains("• dbo.InvoiceLine columns:", Chat(window));
@@ -247,7 +230,7 @@ namespace Ferox.Tests
             AskFeroxStore.SaveQuestion("describe WareHouse");
             Ui.Run(() =>
             {
-                frmAskFerox window = Open(false);
+                frmAskFerox window = Ui.Open(false);
                 Pick(window, "describe Customer");
                 Assert.Equal(new[] { "Only someone or a user with the Teach Ask Ferox right can delete this question." },
                     Ui.Answering("OK", () => Ui.Click(window, "btnDeleteQuestion")));

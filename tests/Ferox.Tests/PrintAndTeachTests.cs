@@ -14,20 +14,6 @@ namespace Ferox.Tests
     {
         public PrintAndTeachTests() { AppSession.UserName = "tester"; }
 
-        private static frmAskFerox Open(bool canTeach)
-        {
-            frmAskFerox.ShowAskFerox(true, canTeach);
-            Application.DoEvents();
-            return Application.OpenForms.OfType<frmAskFerox>().Single();
-        }
-
-        private static void Ask(frmAskFerox window, string question)
-        {
-            Ui.Get<TextBox>(window, "txtQuestion").Text = question;
-            Ui.Click(window, "btnAsk");
-            Ui.WaitFor(() => Ui.Get<object>(window, "_cancel") == null);
-        }
-
         /// <summary>Runs the action while a timer does the next step on the open dialog of type T.</summary>
         private static void WithDialog<T>(Action<T> step, Action action, Form owner = null) where T : Form
         {
@@ -48,11 +34,11 @@ namespace Ferox.Tests
         {
             Ui.Run(() =>
             {
-                frmAskFerox window = Open(false);
+                frmAskFerox window = Ui.Open(false);
                 Assert.Equal(new[] { "Ask a question first; then the conversation can be printed or exported." },
                     Ui.Answering("OK", () => Ui.Click(window, "btnPrintChat")));
 
-                Ask(window, "describe WareHouse");
+                Ui.Ask(window, "describe WareHouse");
                 string title = null;
                 int pages = 0;
                 WithDialog<Form>(preview =>
@@ -86,8 +72,8 @@ namespace Ferox.Tests
         {
             Ui.Run(() =>
             {
-                frmAskFerox window = Open(true);
-                Ask(window, "describe InvoiceHeader");
+                frmAskFerox window = Ui.Open(true);
+                Ui.Ask(window, "describe InvoiceHeader");
                 var hints = new System.Collections.Generic.List<string>();
                 WithDialog<frmTeachAskMelvinix>(teach =>
                 {
@@ -121,7 +107,7 @@ namespace Ferox.Tests
                 Assert.Equal("describe InvoiceHeader", Ui.Get<TextBox>(window, "txtQuestion").Text);
                 AskFeroxRule saved = AskFeroxStore.GetRules(true).Single(r => r.RuleText == "Leave out cancelled invoices. Cancelled = 1 marks them.");
 
-                Ask(window, "describe InvoiceHeader");
+                Ui.Ask(window, "describe InvoiceHeader");
                 Assert.Matches(@"\(I followed \d+ company rules?\.\)", Ui.Get<RichTextBox>(window, "rtbChat").Text);
                 AskFeroxStore.DeleteRule(saved.ID);
             });

@@ -6,6 +6,7 @@ using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Windows.Forms;
+using RalneRa;
 
 namespace Ferox.Tests
 {
@@ -99,6 +100,24 @@ namespace Ferox.Tests
                 action();
             }
             return texts;
+        }
+
+        /// <summary>Opens Ask Ferox through the System menu entry, with the Use right.</summary>
+        public static frmAskFerox Open(bool canTeach)
+        {
+            frmAskFerox.ShowAskFerox(true, canTeach);
+            Application.DoEvents();
+            return Application.OpenForms.OfType<frmAskFerox>().Single();
+        }
+
+        public static bool Busy(frmAskFerox window) { return Get<CancellationTokenSource>(window, "_cancel") != null; }
+
+        /// <summary>Types the question, clicks Ask and waits for the answer.</summary>
+        public static void Ask(frmAskFerox window, string question)
+        {
+            Get<TextBox>(window, "txtQuestion").Text = question;
+            Click(window, "btnAsk");
+            WaitFor(() => !Busy(window));
         }
     }
 }
