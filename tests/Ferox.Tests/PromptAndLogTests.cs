@@ -32,6 +32,19 @@ namespace Ferox.Tests
         }
 
         [Fact]
+        public void ToolsOfferTheFourToolsTheSessionRunsWithTheirRequiredInputs()
+        {
+            var tools = AskFeroxPrompt.Tools.Select(t => t.Json).ToList();
+            Assert.Equal(new[] { "list_tables", "describe_table", "run_query", "show_results" }, tools.Select(t => t.GetProperty("name").GetString()));
+            string[] Required(int i) => tools[i].GetProperty("input_schema").GetProperty("required").EnumerateArray().Select(e => e.GetString()).ToArray();
+            Assert.Empty(Required(0));
+            Assert.Equal(new[] { "table" }, Required(1));
+            Assert.Equal(new[] { "sql", "purpose" }, Required(2));
+            Assert.Equal(new[] { "sql", "title" }, Required(3));
+            Assert.Equal("string", tools[0].GetProperty("input_schema").GetProperty("properties").GetProperty("name_contains").GetProperty("type").GetString());
+        }
+
+        [Fact]
         public void ContextNamesTheCompanyBranchVatAndUserFromTheDatabase()
         {
             AppSession.UserName = "tester";
