@@ -66,35 +66,25 @@ public sealed class TdsReader
     public object TypedValue()
     {
         byte type = Byte();
-        switch (type)
+        if (type == 0xE7)
         {
-            case 0xE7: case 0xEF: case 0xA7: case 0xAF:
-            {
-                ushort max = UInt16();
-                Skip(5);
-                Encoding text = type == 0xE7 || type == 0xEF ? Encoding.Unicode : Encoding.Latin1;
-                if (max == 0xFFFF) return Plp(text);
-                ushort length = UInt16();
-                return length == 0xFFFF ? null : text.GetString(Take(length));
-            }
-            case 0x26: case 0x68: case 0x6D: case 0x6F:
-            {
-                Byte();
-                byte length = Byte();
-                if (length == 0) return null;
-                byte[] v = Take(length);
-                if (type == 0x68) return v[0] != 0;
-                if (type == 0x6D) return length == 4 ? BitConverter.ToSingle(v) : BitConverter.ToDouble(v);
-                if (type == 0x6F) return new DateTime(1900, 1, 1).AddDays(BitConverter.ToInt32(v)).AddMilliseconds(BitConverter.ToUInt32(v, 4) / 0.3);
-                return length switch { 1 => v[0], 2 => BitConverter.ToInt16(v), 4 => BitConverter.ToInt32(v), _ => BitConverter.ToInt64(v) };
-            }
-            case 0x38: return BitConverter.ToInt32(Take(4));
-            case 0x32: return Byte() != 0;
-            default: throw new NotSupportedException("TDS type 0x" + type.ToString("X2") + " is not supported by the stand-in.");
+            ushort max = UInt16();
+            Skip(5);
+            if (max == 0xFFFF) return Plp();
+            ushort length = UInt16();
+            return length == 0xFFFF ? null : Encoding.Unicode.GetString(Take(length));
         }
+        if (type != 0x26 && type != 0x68)
+            throw new NotSupportedException("TDS type 0x" + type.ToString("X2") + " is not supported by the stand-in.");
+        Byte();
+        byte size = Byte();
+        if (size == 0) return null;
+        byte[] v = Take(size);
+        if (type == 0x68) return v[0] != 0;
+        return size switch { 1 => v[0], 2 => BitConverter.ToInt16(v), 4 => BitConverter.ToInt32(v), _ => BitConverter.ToInt64(v) };
     }
 
-    string Plp(Encoding text)
+    string Plp()
     {
         ulong total = BinaryPrimitives.ReadUInt64LittleEndian(Take(8));
         if (total == ulong.MaxValue) return null;
@@ -105,6 +95,6 @@ public sealed class TdsReader
             if (chunk == 0) break;
             all.Write(Take(chunk));
         }
-        return text.GetString(all.ToArray());
+        return Encoding.Unicode.GetString(all.ToArray());
     }
 }
