@@ -251,19 +251,20 @@ namespace DevExpress.XtraGrid.Views.Grid
             grid.DataSource = source is DataTable table ? new DataView(table) : source;
             GridControl.FindBox.Visible = OptionsFind.AlwaysVisible;
             GridControl.Footer.Visible = OptionsView.ShowFooter;
-            if (GridControl.FindBox.Text.Length > 0) ApplyFind(GridControl.FindBox.Text);
-            UpdateFooter();
+            ApplyFind(GridControl.FindBox.Text);
         }
 
-        /// <summary>Keeps the rows that hold the text in any shown column.</summary>
+        /// <summary>Keeps the rows that hold the text in any shown column, then sums what is shown.</summary>
         internal void ApplyFind(string text)
         {
-            if (!(Grid.DataSource is DataView view)) return;
-            // LIKE wildcards and brackets are matched as themselves; quotes are doubled.
-            string like = string.Concat((text ?? "").Trim().Select(c =>
-                "*%[]".IndexOf(c) >= 0 ? "[" + c + "]" : c == '\'' ? "''" : c.ToString()));
-            view.RowFilter = like.Length == 0 ? "" : string.Join(" OR ", Grid.Columns.Cast<DataGridViewColumn>()
-                .Select(c => "Convert([" + c.DataPropertyName.Replace("]", "\\]") + "], 'System.String') LIKE '%" + like + "%'"));
+            if (Grid.DataSource is DataView view)
+            {
+                // LIKE wildcards and brackets are matched as themselves; quotes are doubled.
+                string like = string.Concat((text ?? "").Trim().Select(c =>
+                    "*%[]".IndexOf(c) >= 0 ? "[" + c + "]" : c == '\'' ? "''" : c.ToString()));
+                view.RowFilter = like.Length == 0 ? "" : string.Join(" OR ", Grid.Columns.Cast<DataGridViewColumn>()
+                    .Select(c => "Convert([" + c.DataPropertyName.Replace("]", "\\]") + "], 'System.String') LIKE '%" + like + "%'"));
+            }
             UpdateFooter();
         }
 

@@ -78,7 +78,7 @@ public static class Results
                 case TdsType.Float: w.Byte(0x6D); w.Byte(8); break;
                 default:
                     w.Byte(0xE7); w.UInt16(c.Type == TdsType.NVarCharMax ? (ushort)0xFFFF : (ushort)8000);
-                    w.Bytes(new byte[] { 0x09, 0x04, 0xD0, 0x00, 0x34 });
+                    w.Bytes(TdsSession.Collation);
                     break;
             }
             w.Bytes(w.BVarChar(c.Name));

@@ -15,7 +15,8 @@ public sealed class TdsSession
     const byte Batch = 1, Rpc = 3, Reply = 4, Attention = 6, TransactionManager = 14, Login7 = 16, PreLogin = 18;
     const ushort DoneMore = 0x1, DoneError = 0x2, DoneCount = 0x10, DoneAttention = 0x20;
     const int PacketSize = 4096;
-    static readonly byte[] Collation = { 0x09, 0x04, 0xD0, 0x00, 0x34 };
+    /// <summary>SQL_Latin1_General_CP1_CI_AS, sent at login and with every nvarchar column.</summary>
+    public static readonly byte[] Collation = { 0x09, 0x04, 0xD0, 0x00, 0x34 };
 
     readonly TcpClient _client;
     readonly NetworkStream _stream;
@@ -45,7 +46,7 @@ public sealed class TdsSession
                 {
                     case PreLogin: WritePreLogin(reply); break;
                     case Login7: WriteLogin(reply); break;
-                    case Batch: RunBatch(reply, Encoding.Unicode.GetString(data, SkipHeaders(data), data.Length - SkipHeaders(data)), new Dictionary<string, object>(), false); break;
+                    case Batch: RunBatch(reply, Encoding.Unicode.GetString(data.AsSpan(SkipHeaders(data))), new Dictionary<string, object>(), false); break;
                     case Rpc: RunRpc(reply, data); break;
                     case TransactionManager: RunTransaction(reply, data); break;
                     case Attention: reply.Done(0xFD, DoneAttention, 0); break;
