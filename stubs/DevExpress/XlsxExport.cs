@@ -1,12 +1,14 @@
 /*
  * Stand-in for DevExpress WinForms: the grid's Excel export, written with ClosedXML. The header
  * row holds the column captions; the rows follow in the order and with the filter the grid shows,
- * numbers and dates keeping the grid's display formats.
+ * numbers and dates keeping the grid's display formats, then the footer's sums when it is shown.
  */
 using System;
 using System.Linq;
 using System.Windows.Forms;
 using ClosedXML.Excel;
+using DevExpress.Data;
+using DevExpress.XtraGrid.Columns;
 
 namespace DevExpress.XtraGrid
 {
@@ -39,17 +41,28 @@ namespace DevExpress.XtraGrid
                             cell.Style.NumberFormat.Format = string.IsNullOrEmpty(format) ? "yyyy-mm-dd hh:mm" : format.Replace("MM", "mm").Replace("HH", "hh");
                         }
                         else if (value is bool flag) cell.Value = flag;
-                        else if (value is IConvertible && value.GetType().IsPrimitive || value is decimal)
-                        {
-                            cell.Value = Convert.ToDouble(value);
-                            if (format == "n2") cell.Style.NumberFormat.Format = "#,##0.00";
-                        }
+                        else if (value is IConvertible && value.GetType().IsPrimitive || value is decimal) Number(cell, value, format);
                         else cell.Value = Convert.ToString(value);
                     }
                     r++;
                 }
+                if (control.View?.OptionsView.ShowFooter == true)
+                {
+                    // The footer row: each summed column's sum over the rows shown, in its format.
+                    for (int i = 0; i < columns.Count; i++)
+                    {
+                        GridColumnSummaryItem sum = ((GridColumn)columns[i].Tag).Summary.FirstOrDefault(s => s.SummaryType == SummaryItemType.Sum);
+                        if (sum != null) Number(sheet.Cell(r, i + 1), control.View.Sum(columns[i]), (sum.DisplayFormat ?? "").Trim('{', '}').Split(':').Last());
+                    }
+                }
                 book.SaveAs(path);
             }
+        }
+
+        private static void Number(IXLCell cell, object value, string format)
+        {
+            cell.Value = Convert.ToDouble(value);
+            if (format == "n2") cell.Style.NumberFormat.Format = "#,##0.00";
         }
     }
 }

@@ -64,7 +64,7 @@ namespace DevExpress.XtraGrid
         public object DataSource
         {
             get { return _dataSource; }
-            set { _dataSource = value; Refresh(); }
+            set { _dataSource = value; Rebuild(); }
         }
 
         internal GridView View { get { return _mainView as GridView; } }
@@ -74,14 +74,17 @@ namespace DevExpress.XtraGrid
         public void EndUpdate()
         {
             if (_updating > 0) _updating--;
-            Refresh();
+            Rebuild();
         }
 
-        /// <summary>Rebuilds the shown columns and rows from the view, unless an update is open.</summary>
-        public override void Refresh()
+        /// <summary>
+        /// Rebuilds the shown columns and rows from the view, unless an update is open. Only a change
+        /// of data or columns does this; Control.Refresh (which Mono calls whenever Enabled changes,
+        /// as it does around every modal box) only repaints, so the user's sort and widths stay.
+        /// </summary>
+        internal void Rebuild()
         {
             if (_updating == 0) View?.Sync();
-            base.Refresh();
         }
 
         void ISupportInitialize.BeginInit() { BeginUpdate(); }
@@ -161,6 +164,26 @@ namespace DevExpress.XtraGrid.Columns
         {
             item.View = _view;
             base.InsertItem(index, item);
+            _view.GridControl?.Rebuild();
+        }
+
+        protected override void SetItem(int index, GridColumn item)
+        {
+            item.View = _view;
+            base.SetItem(index, item);
+            _view.GridControl?.Rebuild();
+        }
+
+        protected override void RemoveItem(int index)
+        {
+            base.RemoveItem(index);
+            _view.GridControl?.Rebuild();
+        }
+
+        protected override void ClearItems()
+        {
+            base.ClearItems();
+            _view.GridControl?.Rebuild();
         }
     }
 }
@@ -209,13 +232,14 @@ namespace DevExpress.XtraGrid.Views.Grid
         /// <summary>One visible column for each field of the data source.</summary>
         public void PopulateColumns()
         {
+            GridControl.BeginUpdate();
             Columns.Clear();
             int index = 0;
             foreach (PropertyDescriptor field in Fields())
             {
                 Columns.Add(new GridColumn { Name = "col" + field.Name, FieldName = field.Name, Caption = field.Name, Visible = true, VisibleIndex = index++ });
             }
-            GridControl.Refresh();
+            GridControl.EndUpdate();
         }
 
         public void BestFitColumns()
@@ -277,16 +301,22 @@ namespace DevExpress.XtraGrid.Views.Grid
                 var column = (GridColumn)shown.Tag;
                 foreach (GridColumnSummaryItem item in column.Summary.Where(s => s.SummaryType == SummaryItemType.Sum))
                 {
-                    decimal sum = 0;
-                    foreach (DataGridViewRow row in Grid.Rows)
-                    {
-                        object value = row.Cells[shown.Index].Value;
-                        if (value != null && value != DBNull.Value) sum += Convert.ToDecimal(value, CultureInfo.InvariantCulture);
-                    }
-                    parts.Add(column.Caption + ": " + string.Format(item.DisplayFormat ?? "{0}", sum));
+                    parts.Add(column.Caption + ": " + string.Format(item.DisplayFormat ?? "{0}", Sum(shown)));
                 }
             }
             GridControl.Footer.Text = parts.Count == 0 ? "" : "Sum  " + string.Join("    ", parts);
+        }
+
+        /// <summary>The sum of a shown column over the rows shown.</summary>
+        internal decimal Sum(DataGridViewColumn shown)
+        {
+            decimal sum = 0;
+            foreach (DataGridViewRow row in Grid.Rows)
+            {
+                object value = row.Cells[shown.Index].Value;
+                if (value != null && value != DBNull.Value) sum += Convert.ToDecimal(value, CultureInfo.InvariantCulture);
+            }
+            return sum;
         }
 
         /// <summary>Row handles are the indexes of the shown rows.</summary>

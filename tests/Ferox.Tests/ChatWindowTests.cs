@@ -105,7 +105,7 @@ namespace Ferox.Tests
                 Ui.Ask(window, "Show the stock: SELECT PartNumber FROM Inventory");
                 Ui.Click(window, "btnNewChat");
                 Assert.Empty(Ui.Get<ComboBox>(window, "cboResults").Items);
-                Assert.Equal(0, Grid(window).Rows.Count);
+                Assert.Empty(Grid(window).Columns);
                 Assert.False(Ui.Get<Button>(window, "btnExport").Enabled);
                 Assert.StartsWith("Ask Ferox\nHi! Ask me about your Ferox data", Chat(window));
                 Assert.DoesNotContain("Show the stock", Chat(window));
@@ -147,9 +147,15 @@ namespace Ferox.Tests
             {
                 frmAskFerox window = Ui.Open(false);
                 Ui.Ask(window, "List the customers: SELECT * FROM Customer");
+                DataGridView grid = Grid(window);
+                grid.Sort(grid.Columns["CustomerName"], System.ComponentModel.ListSortDirection.Ascending);
+                int[] widths = grid.Columns.Cast<DataGridViewColumn>().Select(c => c.Width).ToArray();
                 var shown = Ui.Answering("OK", () => Ui.Click(window, "btnShowSql"));
                 Assert.Equal("SELECT * FROM Customer" + Environment.NewLine + Environment.NewLine
                     + "Hidden columns (passwords, keys or bank/card details): WebPassword", Assert.Single(shown));
+                Application.DoEvents();
+                Assert.Equal("Cash Sale", grid.Rows[0].Cells["CustomerName"].Value);
+                Assert.Equal(widths, grid.Columns.Cast<DataGridViewColumn>().Select(c => c.Width));
             });
         }
 
@@ -160,7 +166,7 @@ namespace Ferox.Tests
             Ui.Run(() =>
             {
                 frmAskFerox window = Ui.Open(false);
-                Ui.Ask(window, "Show the invoices: SELECT InvoiceNumber, InvoiceDate, Exclusive FROM InvoiceHeader ORDER BY InvoiceNumber");
+                Ui.Ask(window, "Show the December invoices: SELECT InvoiceNumber, InvoiceDate, Exclusive FROM InvoiceHeader WHERE InvoiceDate >= '2026-12-01' ORDER BY InvoiceNumber");
                 Ui.Get<GridControl>(window, "gridResults").ExportToXlsx(file);
             });
             using (var book = new ClosedXML.Excel.XLWorkbook(file))
@@ -168,12 +174,15 @@ namespace Ferox.Tests
                 var sheet = book.Worksheet(1);
                 Assert.Equal("InvoiceNumber", sheet.Cell(1, 1).GetString());
                 Assert.Equal("Exclusive", sheet.Cell(1, 3).GetString());
-                Assert.Equal("INV1001", sheet.Cell(2, 1).GetString());
-                Assert.Equal(new DateTime(2026, 11, 3, 9, 15, 0), sheet.Cell(2, 2).GetDateTime());
-                Assert.Equal(2000.0, sheet.Cell(2, 3).GetDouble());
+                Assert.Equal("INV1004", sheet.Cell(2, 1).GetString());
+                Assert.Equal(new DateTime(2026, 12, 1, 10, 0, 0), sheet.Cell(2, 2).GetDateTime());
+                Assert.Equal(800.0, sheet.Cell(2, 3).GetDouble());
                 Assert.Equal("#,##0.00", sheet.Cell(2, 3).Style.NumberFormat.Format);
-                Assert.Equal("INV1005", sheet.Cell(6, 1).GetString());
-                Assert.True(sheet.Cell(7, 1).IsEmpty());
+                Assert.Equal("INV1005", sheet.Cell(3, 1).GetString());
+                Assert.True(sheet.Cell(4, 1).IsEmpty());
+                Assert.Equal(2050.0, sheet.Cell(4, 3).GetDouble());
+                Assert.Equal("#,##0.00", sheet.Cell(4, 3).Style.NumberFormat.Format);
+                Assert.True(sheet.Cell(5, 3).IsEmpty());
             }
             File.Delete(file);
         }
