@@ -48,11 +48,11 @@ namespace DevExpress.XtraGrid
                 }
                 if (control.View?.OptionsView.ShowFooter == true)
                 {
-                    // The footer row: each summed column's sum over the rows shown, in its format.
+                    // The footer row: each summed column's sum over the rows shown, in the column's format.
                     for (int i = 0; i < columns.Count; i++)
                     {
-                        GridColumnSummaryItem sum = ((GridColumn)columns[i].Tag).Summary.FirstOrDefault(s => s.SummaryType == SummaryItemType.Sum);
-                        if (sum != null) Number(sheet.Cell(r, i + 1), control.View.Sum(columns[i]), (sum.DisplayFormat ?? "").Trim('{', '}').Split(':').Last());
+                        if (((GridColumn)columns[i].Tag).Summary.Any(s => s.SummaryType == SummaryItemType.Sum))
+                            Number(sheet.Cell(r, i + 1), control.View.Sum(columns[i]), columns[i].DefaultCellStyle.Format);
                     }
                 }
                 book.SaveAs(path);
