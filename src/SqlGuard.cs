@@ -82,7 +82,7 @@ namespace RalneRa
         /// strings, bank or card details, or signatures.
         /// </summary>
         private static readonly Regex SensitiveColumnPattern = new Regex(
-            "(pass(word|wd)?$|pwd|^pin$|pin(code|no|number)$|secret|token|api_?key|" +
+            "(pass(word|wd)?$|pwd|^pin$|pin(code|no|number)$|secret|token|(api|private|encryption|licen[cs]e)_?key|" +
             "conn(ection)?_?str|salt$|hash$|bankaccountnumber|accountnumberbank|" +
             "cardnumber|^cvv|^cvc|signature$)",
             RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
@@ -101,13 +101,13 @@ namespace RalneRa
         /// (otherdb.dbo.users), or some word dot word dot word.
         /// </summary>
         private static readonly Regex MultiPartName = new Regex(
-            @"(\[[^\]]*\]|[A-Za-z_][A-Za-z0-9_]*)\s*\.\s*(\[[^\]]*\]|[A-Za-z_][A-Za-z0-9_]*)?" +
-            @"\s*\.\s*(\[[^\]]*\]|[A-Za-z_][A-Za-z0-9_]*)",
+            @"(\[[^\]]*\]|""[^""]*""|[A-Za-z_][A-Za-z0-9_]*)\s*\.\s*(\[[^\]]*\]|""[^""]*""|[A-Za-z_][A-Za-z0-9_]*)?" +
+            @"\s*\.\s*(\[[^\]]*\]|""[^""]*""|[A-Za-z_][A-Za-z0-9_]*)",
             RegexOptions.CultureInvariant);
 
         /// <summary>sys.*, xp_*, sp_* and fn_*.</summary>
         private static readonly Regex SystemObject = new Regex(
-            @"(^|[^A-Za-z0-9_])(\[?sys\]?\s*\.|(xp|sp)_[A-Za-z0-9_]+|fn_[A-Za-z0-9_]+)",
+            @"(^|[^A-Za-z0-9_])([\[""]?sys[\]""]?\s*\.|(xp|sp)_[A-Za-z0-9_]+|fn_[A-Za-z0-9_]+)",
             RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
 
         /// <summary>True when a table's contents may be shown.</summary>

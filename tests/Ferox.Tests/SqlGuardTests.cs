@@ -44,6 +44,7 @@ namespace Ferox.Tests
             const string refused = "System tables, system procedures and system functions cannot be queried.";
             Assert.Equal(refused, SqlGuard.Check("SELECT * FROM sys.tables"));
             Assert.Equal(refused, SqlGuard.Check("SELECT * FROM [sys] . objects"));
+            Assert.Equal(refused, SqlGuard.Check("SELECT name FROM \"sys\".\"objects\""));
             Assert.Equal(refused, SqlGuard.Check("SELECT fn_virtualfilestats(1, 1)"));
             Assert.Null(SqlGuard.Check("SELECT sysdate_col FROM x"));
         }
@@ -54,6 +55,7 @@ namespace Ferox.Tests
             Assert.Equal("Only this company's database can be queried: use one- or two-part names such as dbo.InvoiceHeader.",
                 SqlGuard.Check("SELECT * FROM OtherDb.dbo.InvoiceHeader"));
             Assert.NotNull(SqlGuard.Check("SELECT * FROM OtherDb..InvoiceHeader"));
+            Assert.NotNull(SqlGuard.Check("SELECT * FROM \"OtherDb\".\"dbo\".\"InvoiceHeader\""));
             Assert.Null(SqlGuard.Check("SELECT h.InvoiceNumber FROM dbo.InvoiceHeader h"));
         }
 
@@ -75,6 +77,8 @@ namespace Ferox.Tests
             Assert.True(SqlGuard.IsSensitiveColumn("[Bank Account Number]"));
             Assert.True(SqlGuard.IsSensitiveColumn("PinCode"));
             Assert.True(SqlGuard.IsSensitiveColumn("api_key"));
+            Assert.All(new[] { "PrivateKey", "[Encryption Key]", "licence_key" },
+                column => Assert.NotNull(SqlGuard.Check("SELECT " + column + " FROM Branch")));
             Assert.False(SqlGuard.IsSensitiveColumn("Pinned"));
             Assert.False(SqlGuard.IsSensitiveColumn("Passenger"));
         }
