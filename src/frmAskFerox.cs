@@ -65,6 +65,8 @@ namespace RalneRa
         private CancellationTokenSource _cancel;     // non-null while Claude is working
         private bool _loadingSaved;                  // suppress SelectedIndexChanged noise
         private AskFeroxSavedQuestion _pickedQuestion;  // question of the last choice in cboSaved picked from its list
+        private Font _boldFont;                      // the chat's author and bold runs, made once
+        private Font _noteFont;                      // the chat's notes, made once
 
         /// <summary>True when the user holds the Teach Ask Ferox right: can delete any saved question and teach and maintain rules. Set by the System menu entry.</summary>
         public bool CanTeach { get; set; }
@@ -72,6 +74,8 @@ namespace RalneRa
         public frmAskFerox()
         {
             InitializeComponent();
+            _boldFont = new Font(rtbChat.Font, FontStyle.Bold);
+            _noteFont = new Font(rtbChat.Font.FontFamily, rtbChat.Font.Size - 1, FontStyle.Italic);
         }
 
         /// <summary>System menu entry: open (or re-focus) the single Ask Ferox window.</summary>
@@ -172,6 +176,11 @@ I can only read data, never change it. Lists I find appear on the right, ready t
                 // OperationCanceledException. A problem answer is shown in red without an author
                 // line.
                 AskMelvinixAnswer answer = await _session.AskAsync(question, _cancel.Token);
+                // An answer that arrives just after the form closed has no chat left to go to.
+                if (IsDisposed)
+                {
+                    return;
+                }
 
                 if (answer.IsProblem)
                 {
@@ -184,7 +193,11 @@ I can only read data, never change it. Lists I find appear on the right, ready t
             }
             catch (OperationCanceledException)
             {
-                AppendNote("Stopped. The question has been forgotten, so you can ask it again or ask something else.");
+                // After a close there is no chat left to write the note to.
+                if (!IsDisposed)
+                {
+                    AppendNote("Stopped. The question has been forgotten, so you can ask it again or ask something else.");
+                }
             }
             finally
             {
@@ -676,7 +689,7 @@ I can only read data, never change it. Lists I find appear on the right, ready t
                 AppendText("\n", rtbChat.Font, rtbChat.ForeColor);
             }
 
-            AppendText(author + "\n", new Font(rtbChat.Font, FontStyle.Bold), colour);
+            AppendText(author + "\n", _boldFont, colour);
             AppendFormatted(text);
             ScrollToEnd();
         }
@@ -696,7 +709,7 @@ I can only read data, never change it. Lists I find appear on the right, ready t
         private void AppendNote(string text)
         {
             // Notes follow the previous text directly, one point smaller and in italics.
-            AppendText(text + "\n", new Font(rtbChat.Font.FontFamily, rtbChat.Font.Size - 1, FontStyle.Italic), NoteColour);
+            AppendText(text + "\n", _noteFont, NoteColour);
             ScrollToEnd();
         }
 
@@ -704,7 +717,7 @@ I can only read data, never change it. Lists I find appear on the right, ready t
         private void AppendFormatted(string text)
         {
             Font normal = rtbChat.Font;
-            Font bold = new Font(normal, FontStyle.Bold);
+            Font bold = _boldFont;
 
             // Each line is handled on its own, so bold runs and headings never carry over a line
             // break.
@@ -792,6 +805,12 @@ I can only read data, never change it. Lists I find appear on the right, ready t
             }
 
             base.Dispose(disposing);
+
+            if (disposing)
+            {
+                _boldFont.Dispose();
+                _noteFont.Dispose();
+            }
         }
 
         #region Component Designer generated code

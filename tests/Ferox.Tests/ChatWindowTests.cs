@@ -93,6 +93,14 @@ namespace Ferox.Tests
 
                 Ui.Ask(window, "describe Customer");
                 Assert.Contains("describe_table says:", Chat(window));
+
+                // Closing the window stops a running question too, and the closed chat is left alone.
+                Ui.Get<TextBox>(window, "txtQuestion").Text = "describe Customer";
+                Ui.Get<Button>(window, "btnAsk").PerformClick();
+                string asked = Chat(window);
+                window.Close();
+                Ui.WaitFor(() => !Ui.Busy(window));
+                Assert.Equal(asked, Chat(window));
             });
         }
 
