@@ -27,7 +27,7 @@ namespace RalneRa
         // The list of rules shown in the grid.
         private BindingList<AskFeroxRule> _rules = new BindingList<AskFeroxRule>();
 
-        // The rules as they were when last loaded, keyed by ID, so that
+        // The rules as they were when last loaded or saved, keyed by ID, so that
         // changes can be worked out without going back to the database.
         private Dictionary<int, Tuple<string, bool>> _original = new Dictionary<int, Tuple<string, bool>>();
 
@@ -199,11 +199,15 @@ namespace RalneRa
                         // AddRule is given only the text, so a new row with Active unticked needs
                         // a second call that sets it to false.
                         int newID = AskFeroxStore.AddRule(text);
+                        // The row takes its ID at once, so a save after a later failure does not
+                        // add it again.
+                        r.ID = newID;
                         if (!r.Active)
                         {
                             AskFeroxStore.UpdateRule(newID, text, false);
                         }
                         AskFeroxLog.Write(user, "RULE-SAVED", text);
+                        _original[newID] = Tuple.Create(r.RuleText ?? "", r.Active);
                     }
                     else if (IsChanged(r))
                     {
@@ -219,6 +223,7 @@ namespace RalneRa
                         AskFeroxStore.UpdateRule(r.ID, text, r.Active);
                         // Inactive rules are logged with a prefix so the log shows the switch.
                         AskFeroxLog.Write(user, "RULE-CHANGED", (r.Active ? "" : "(inactive) ") + text);
+                        _original[r.ID] = Tuple.Create(r.RuleText ?? "", r.Active);
                     }
                 }
             }

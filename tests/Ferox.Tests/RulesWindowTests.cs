@@ -1,4 +1,5 @@
 using System.ComponentModel;
+using System.Data.SqlClient;
 using System.Linq;
 using System.Windows.Forms;
 using DevExpress.XtraGrid;
@@ -17,6 +18,16 @@ namespace Ferox.Tests
             grid.BeginEdit(true);
             grid.EditingControl.Text = text;
             grid.EndEdit();
+        }
+
+        private static void Sql(string statement)
+        {
+            using (var connection = new SqlConnection(DbConfig.MainConnectionString))
+            using (var command = new SqlCommand(statement, connection))
+            {
+                connection.Open();
+                command.ExecuteNonQuery();
+            }
         }
 
         [Fact]
@@ -46,6 +57,19 @@ namespace Ferox.Tests
                 AskFeroxRule added = AskFeroxStore.GetRules(true).Single(r => r.RuleText == "Quantities are whole numbers.");
                 Assert.Contains(rules(), r => r.ID == added.ID);
 
+                // A write that fails part-way (here a second copy of a rule, refused by an index)
+                // leaves the rules before it saved once: the save after the fix does not add them again.
+                Sql("CREATE UNIQUE INDEX UX_RuleText ON dbo.AskFeroxRules (RuleText)");
+                Ui.Click(form, "btnAdd");
+                grid.EditingControl.Text = "Prices include VAT.";
+                Ui.Click(form, "btnAdd");
+                grid.EditingControl.Text = "Quantities are whole numbers.";
+                Assert.Single(Ui.Answering("OK", () => Ui.Click(form, "btnSave")));
+                Type(grid, rules().Count - 1, "RuleText", "Prices are in rand.");
+                Assert.Empty(Ui.Answering("OK", () => Ui.Click(form, "btnSave")));
+                Assert.Single(AskFeroxStore.GetRules(false), r => r.RuleText == "Prices include VAT.");
+                Sql("DROP INDEX UX_RuleText");
+
                 row = rules().IndexOf(rules().Single(r => r.ID == existing));
                 Type(grid, row, "RuleText", "  ");
                 Assert.Equal(new[] { "A rule can't be empty. Delete it instead, or untick Active." },
@@ -63,7 +87,10 @@ namespace Ferox.Tests
                 Assert.False(form.Visible);
                 Assert.Equal("Branch means the Warehouse column.", AskFeroxStore.GetRules(false).Single(r => r.ID == existing).RuleText);
             });
-            AskFeroxStore.DeleteRule(existing);
+            foreach (AskFeroxRule rule in AskFeroxStore.GetRules(false).Where(r => r.ID == existing || r.RuleText.StartsWith("Prices")))
+            {
+                AskFeroxStore.DeleteRule(rule.ID);
+            }
         }
     }
 }
