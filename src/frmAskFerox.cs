@@ -65,8 +65,8 @@ namespace RalneRa
         private CancellationTokenSource _cancel;     // non-null while Claude is working
         private bool _loadingSaved;                  // suppress SelectedIndexChanged noise
         private AskFeroxSavedQuestion _pickedQuestion;  // question of the last choice in cboSaved picked from its list
-        private Font _boldFont;                      // the chat's author and bold runs, made once
-        private Font _noteFont;                      // the chat's notes, made once
+        private readonly Font _boldFont;                    // the chat's author and bold runs, made once
+        private readonly Font _noteFont;                    // the chat's notes, made once
 
         /// <summary>True when the user holds the Teach Ask Ferox right: can delete any saved question and teach and maintain rules. Set by the System menu entry.</summary>
         public bool CanTeach { get; set; }
