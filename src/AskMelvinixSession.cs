@@ -383,8 +383,8 @@ namespace RalneRa
                 if (text.Length == 0)
                     return Problem("Claude didn't draft a rule. Write the rule yourself instead.");
                 // Drafts longer than 1000 characters keep only their first 1000.
-                if (text.Length > 1000)
-                    text = text.Substring(0, 1000);
+                if (text.Length > AskFeroxStore.MaxRuleLength)
+                    text = text.Substring(0, AskFeroxStore.MaxRuleLength);
                 AskFeroxLog.Write(user, "RULE-DRAFT", text);
                 return new AskMelvinixAnswer { Text = text };
             }
@@ -421,8 +421,7 @@ namespace RalneRa
             var answerStart = -1;
             for (var j = 0; j < content.Count; j++)
             {
-                BetaFallbackBlock fb = default;
-                if (content[j].TryPickFallback(out fb))
+                if (content[j].TryPickFallback(out _))
                     answerStart = j;
             }
 
@@ -507,16 +506,16 @@ namespace RalneRa
                     {
                         var sql = GetString(call, "sql");
                         var purpose = GetString(call, "purpose");
-                        Report((string.IsNullOrWhiteSpace(purpose) ? "Running a query…"
-                            : Sentence(purpose) + "…"));
+                        Report(string.IsNullOrWhiteSpace(purpose) ? "Running a query…"
+                            : Sentence(purpose) + "…");
                         AskFeroxLog.Write(user, "QUERY", sql);
                         // The query is recorded before it runs, so a query that fails is still
                         // listed for rule drafting.
                         if (!string.IsNullOrWhiteSpace(sql)) _currentQueries.Add(sql);
                         // Both the fetch and the text sent back are capped at 200 rows, which
                         // keeps working figures small for Claude.
-                        var result = await Task.Run(() => DataTools.RunQuery(sql, 200), cancel);
-                        output = DataTools.FormatRows(result, 200);
+                        var result = await Task.Run(() => DataTools.RunQuery(sql, DataTools.AssistantRowLimit), cancel);
+                        output = DataTools.FormatRows(result, DataTools.AssistantRowLimit);
                         break;
                     }
                     case "show_results":

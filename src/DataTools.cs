@@ -35,7 +35,7 @@ namespace RalneRa
     /// that is always rolled back, and sensitive columns never reach the result.</summary>
     public static class DataTools
     {
-        /// <summary>Rows returned by ask_sql.</summary>
+        /// <summary>Rows returned by run_query.</summary>
         public const int AssistantRowLimit = 200;
 
         /// <summary>
@@ -208,7 +208,7 @@ namespace RalneRa
             return Limit(sb.ToString());
         }
 
-        /// <summary>Runs the AI's SELECT after SqlGuard has checked it. For ask_sql only.</summary>
+        /// <summary>Runs the AI's SELECT after SqlGuard has checked it. For run_query and show_results only.</summary>
         public static QueryResult RunQuery(string sql, int maxRows)
         {
             var problem = SqlGuard.Check(sql);
