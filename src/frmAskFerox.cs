@@ -717,7 +717,6 @@ I can only read data, never change it. Lists I find appear on the right, ready t
         private void AppendFormatted(string text)
         {
             Font normal = rtbChat.Font;
-            Font bold = _boldFont;
 
             // Each line is handled on its own, so bold runs and headings never carry over a line
             // break.
@@ -752,7 +751,7 @@ I can only read data, never change it. Lists I find appear on the right, ready t
                         continue;
                     }
 
-                    AppendText(parts[i], (isHeading || i % 2 == 1) ? bold : normal, rtbChat.ForeColor);
+                    AppendText(parts[i], (isHeading || i % 2 == 1) ? _boldFont : normal, rtbChat.ForeColor);
                 }
 
                 AppendText("\n", normal, rtbChat.ForeColor);
