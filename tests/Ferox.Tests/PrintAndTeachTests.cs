@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Ferox.Tests
 {
-    /// <summary>J11 Print / Export of the chat, and J12 teaching a rule, through the window.</summary>
+    /// <summary>Print / Export of the chat, and teaching a rule, through the window.</summary>
     public class PrintAndTeachTests
     {
         public PrintAndTeachTests() { AppSession.UserName = "tester"; }

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Ferox.Tests
 {
-    /// <summary>J13: the Rules window lists, adds, edits, switches off and deletes rules.</summary>
+    /// <summary>The Rules window lists, adds, edits, switches off and deletes rules.</summary>
     public class RulesWindowTests
     {
         private static void Type(DataGridView grid, int row, string column, string text)
