@@ -170,10 +170,9 @@ public static class Program
         {
             string said = result["content"] is JsonArray parts ? string.Concat(parts.Select(p => (string)p["text"])) : (string)result["content"];
             calls.TryGetValue((string)result["tool_use_id"], out string tool);
-            text.AppendLine(result["is_error"]?.GetValue<bool>() == true
-                ? "**" + tool + "** did not work: " + said
-                : "**" + tool + "** says:");
-            if (result["is_error"]?.GetValue<bool>() != true)
+            bool failed = result["is_error"]?.GetValue<bool>() == true;
+            text.AppendLine(failed ? "**" + tool + "** did not work: " + said : "**" + tool + "** says:");
+            if (!failed)
                 foreach (string line in said.Split('\n').Select(l => l.TrimEnd('\r')).Where(l => l.Length > 0).Take(20))
                     text.AppendLine("- " + line);
         }
